@@ -24,6 +24,7 @@ namespace TheEngine.Pawns.Worker
             {
                 msg = "Target \"" + name + "\" was triggered";
             }
+            System.Console.WriteLine(msg);
         }
 
         /* binary */

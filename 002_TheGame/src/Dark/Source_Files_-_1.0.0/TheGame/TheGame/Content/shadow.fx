@@ -1,0 +1,1 @@
+// Placeholder for the light and shadow effect: the XNA stand-in draws nothing.
