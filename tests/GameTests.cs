@@ -68,21 +68,11 @@ namespace TheGame.Tests
         [Fact]
         public void TrialMenuMovesItsPointerAndWrapsAndFindsNoMarketplace()
         {
-            TextWriter console = Console.Out;
-            StringWriter output = new StringWriter();
-            Console.SetOut(output);
-            try
-            {
-                List<string> seen = Run.Game(new string[0], Menu, Keys.S, Keys.Down, Keys.S, Keys.W, Keys.Up, Keys.Enter);
-                Assert.Equal(new string[] { ">1", ">2", ">0", ">2", ">1", ">1" },
-                    seen.ConvertAll(s => s.Substring(s.IndexOf('>'))));
-                Assert.StartsWith("Play Trial Level|Buy Now!|Quit", seen[0]);
-                Assert.Contains("No Access to Marketplace", output.ToString());
-            }
-            finally
-            {
-                Console.SetOut(console);
-            }
+            List<string> seen = null;
+            string output = Run.Output(() => seen = Run.Game(new string[0], Menu, Keys.S, Keys.Down, Keys.S, Keys.W, Keys.Up, Keys.Enter));
+            Assert.Equal(new string[] { ">1", ">2", ">0", ">2", ">1", ">1" }, seen.ConvertAll(s => s.Substring(s.IndexOf('>'))));
+            Assert.StartsWith("Play Trial Level|Buy Now!|Quit", seen[0]);
+            Assert.Contains("No Access to Marketplace", output);
         }
 
         [Fact]

@@ -94,7 +94,27 @@ namespace TheGame.Tests
             Engine engine = NewEngine();
             engine.LoadLevel(SaveLevel(level, "test.level"));
             engine.StartLevel(true);
+            engine.FadeIn();
             return engine;
+        }
+
+        /// <summary>
+        /// What the action printed to the console.
+        /// </summary>
+        public static string Output(Action action)
+        {
+            TextWriter console = Console.Out;
+            StringWriter output = new StringWriter();
+            Console.SetOut(output);
+            try
+            {
+                action();
+            }
+            finally
+            {
+                Console.SetOut(console);
+            }
+            return output.ToString();
         }
 
         public static void Frames(Engine engine, int frames)

@@ -1,5 +1,6 @@
 // Stand-in for the Microsoft XNA Framework 3.1 (Graphics): devices, buffers, sprites and effects that hold
-// what they are given and draw nothing. A texture's size is read from its placeholder PNG.
+// what they are given and draw nothing; sprite batches note what they were given, for the tests.
+// A texture's size is read from its placeholder PNG.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -132,21 +133,50 @@ namespace Microsoft.Xna.Framework.Graphics
         }
     }
 
+    // A sprite or a text that a sprite batch was given, for the tests.
+    internal struct DrawnSprite
+    {
+        public object Image;
+        public Vector2 Position;
+        public Color Color;
+        public float Scale;
+        public SpriteBlendMode BlendMode;
+    }
+
     public class SpriteBatch : IDisposable
     {
+        // Every sprite and text given to any sprite batch, until a test clears it.
+        internal static readonly List<DrawnSprite> Drawn = new List<DrawnSprite>();
+        SpriteBlendMode blendMode;
+
         public SpriteBatch(GraphicsDevice graphicsDevice) { GraphicsDevice = graphicsDevice; }
 
         public GraphicsDevice GraphicsDevice { get; private set; }
 
-        public void Begin() { }
-        public void Begin(SpriteBlendMode blendMode) { }
-        public void Draw(Texture2D texture, Rectangle destinationRectangle, Color color) { }
+        public void Begin() { Begin(SpriteBlendMode.AlphaBlend); }
+        public void Begin(SpriteBlendMode blendMode) { this.blendMode = blendMode; }
+
+        public void Draw(Texture2D texture, Rectangle destinationRectangle, Color color)
+        {
+            Record(texture, new Vector2(destinationRectangle.X, destinationRectangle.Y), color, 1);
+        }
 
         public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation,
-            Vector2 origin, float scale, SpriteEffects effects, float layerDepth) { }
+            Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
+        {
+            Record(texture, position, color, scale);
+        }
 
         public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation,
-            Vector2 origin, float scale, SpriteEffects effects, float layerDepth) { }
+            Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
+        {
+            Record(text, position, color, scale);
+        }
+
+        void Record(object image, Vector2 position, Color color, float scale)
+        {
+            Drawn.Add(new DrawnSprite { Image = image, Position = position, Color = color, Scale = scale, BlendMode = blendMode });
+        }
 
         public void End() { }
         public void Dispose() { }

@@ -197,6 +197,8 @@ namespace TheEngine
 			lastGamePad = gp;
 
 			if (!paused) {
+				// the time at the end of this step, which sensors see
+				TotalSeconds += seconds;
 				if (Player != null)
 					Player.UpdateBeforePhysics(seconds);
 				physics.Update((float)seconds);
@@ -204,7 +206,6 @@ namespace TheEngine
 					Player.UpdateAfterPhysics(seconds);
 				level.Update((float)seconds);
 				cameraDirector.Update(Player != null ? Player.CameraTarget : Vector2.Zero, (float)seconds);
-				TotalSeconds += seconds;
 			}
 
 			UpdateFade((float)seconds);

@@ -78,6 +78,7 @@ namespace TheEngine.Pawns
 			body.Position = initialPosition;
 			body.Rotation = initialRotation;
 			body.MinimumVelocity = minimumVelocity;
+			body.Tag = this;
 			geom = GeomFactory.Instance.CreatePolygonGeom(physics, body, vs, -1);
 			geom.FrictionCoefficient = 0.8f;
 		}
