@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using TheEngine;
@@ -162,6 +163,28 @@ namespace TheGame.Tests
                 Guide.IsTrialMode = true;
                 LevelChange.gameStartedInTrial = false;
             }
+        }
+    
+        [Fact]
+        public void TheFirstChapterIsWalkedToItsEndAndGoesBackToTheMainMenu()
+        {
+            Engine engine = Run.NewEngine();
+            string changedTo = null;
+            engine.ChangeLevelEvent += name => changedTo = name;
+            engine.LoadLevel(Path.Combine(AppContext.BaseDirectory, "Levels", "chapter1.level"));
+            engine.StartLevel(true);
+            engine.FadeIn();
+            Keyboard.SetState(new KeyboardState(Keys.D));
+            try
+            {
+                Run.Frames(engine, 480);
+            }
+            finally
+            {
+                Keyboard.SetState(new KeyboardState());
+            }
+            Assert.Equal("mainmenu.level", changedTo);
+            Assert.Single(engine.level.Lights.FindAll(l => Vector2.Distance(l.position, engine.level.playerStart) < l.light.radius));
         }
     }
 }

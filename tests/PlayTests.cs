@@ -1,4 +1,6 @@
 using System;
+using System.Collections.Generic;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 using TheEngine;
@@ -219,6 +221,117 @@ namespace TheGame.Tests
             Assert.Equal("arrived" + Environment.NewLine, output);
             Run.Frames(engine, 60);
             Assert.False(engine.fullBlack);
+        }
+    
+        [Fact]
+        public void NamedPickupWaitsForItsTriggerThenIsPulledInAndTaken()
+        {
+            LevelObjectContainer level = Ground();
+            level.Pawns.Add(new StandardPickup(maker) { name = "gem", initialPosition = new Vector2(100, 64) });
+            level.Pawns.Add(new DelayTrigger(maker) { name = "later", delay = 1, target = "gem" });
+            level.Pawns.Add(new TriggerOnLevelStart(maker) { target = "later" });
+            Engine engine = Run.Level(level);
+            Pawn gem = engine.level.GetNamedPawns("gem")[0];
+            int played = engine.GlobalResources.pickup.PlayCount;
+            Run.Frames(engine, 50);
+            Assert.Equal(0, gem.LightCount);
+            Run.Frames(engine, 20);
+            Assert.Equal(1, gem.LightCount);
+            Assert.Equal(played + 1, engine.GlobalResources.pickup.PlayCount);
+            Run.Frames(engine, 40);
+            Assert.Equal(0, gem.LightCount);
+            gem.Trigger(null);
+            Run.Frames(engine, 1);
+            Assert.Equal(0, gem.LightCount);
+        }
+
+        [Fact]
+        public void TriangleManLooksAtThePlayerAndHopsWhenIdle()
+        {
+            LevelObjectContainer level = Ground();
+            level.Pawns.Add(new TriangleMan(maker) { initialPosition = new Vector2(-300, 200) });
+            level.Pawns.Add(new LightBug(maker) { initialPosition = new Vector2(0, 300) });
+            Engine engine = Run.Level(level);
+            TriangleMan man = engine.level.triangleMen[0];
+            // the stand-in physics has no ground to hold it: it floats, as if it stood
+            man.body.IgnoreGravity = true;
+            Run.Frames(engine, 10);
+            List<DrawnSprite> drawn = Run.Draw(engine);
+            GlobalResources res = engine.GlobalResources;
+            List<DrawnSprite> eyes = drawn.FindAll(d => d.Image == res.circle && d.BlendMode != SpriteBlendMode.Additive);
+            // the triangle man's eyes come first: outlines, whites, pupils; the pupils look right, at the player
+            Assert.True(eyes[4].Position.X > eyes[2].Position.X && eyes[5].Position.X > eyes[3].Position.X);
+            Assert.Contains(drawn, d => d.Image == res.wing && d.Position.X == 640);
+
+            Run.Frames(engine, 180);
+            Assert.Equal(Vector2.Zero, man.body.LinearVelocity);
+            Run.Frames(engine, 30);
+            Assert.True(man.body.LinearVelocity.Y > 100 && Math.Abs(man.body.LinearVelocity.X) > 100);
+        }
+    
+        [Fact]
+        public void EscapeOrStartPausesTheLevelAndResumesItAndSoDoesAnInactiveWindow()
+        {
+            Engine engine = Run.Level(Ground());
+            try
+            {
+                Run.Frames(engine, 30);
+                double time = engine.TotalSeconds;
+                Hold(engine, Keys.Escape, 1);
+                Hold(engine, Keys.D, 30);
+                Assert.Equal(time, engine.TotalSeconds);
+                Assert.Equal(0, engine.Player.Position.X);
+                Hold(engine, Keys.Escape, 1);
+                Hold(engine, Keys.D, 30);
+                Assert.True(engine.Player.Position.X > 50);
+
+                GamePad.SetState(PlayerIndex.One, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.Start));
+                Run.Frames(engine, 1);
+                GamePad.SetState(PlayerIndex.One, new GamePadState(new Vector2(1, 0), Vector2.Zero, 0, 0));
+                time = engine.TotalSeconds;
+                Run.Frames(engine, 30);
+                Assert.Equal(time, engine.TotalSeconds);
+                GamePad.SetState(PlayerIndex.One, new GamePadState());
+
+                Hold(engine, Keys.Escape, 1);
+                engine.externalPaused = true;
+                time = engine.TotalSeconds;
+                Hold(engine, Keys.Escape, 1);
+                Run.Frames(engine, 30);
+                Assert.Equal(time, engine.TotalSeconds);
+                engine.externalPaused = false;
+                Run.Frames(engine, 30);
+                Assert.Equal(time + 0.5, engine.TotalSeconds, 6);
+            }
+            finally
+            {
+                GamePad.SetState(PlayerIndex.One, new GamePadState());
+            }
+        }
+
+        [Fact]
+        public void BlockPauseButtonKeepsTheLevelRunning()
+        {
+            LevelObjectContainer level = Ground();
+            level.Pawns.Add(new BlockPauseButton(maker));
+            Engine engine = Run.Level(level);
+            Hold(engine, Keys.Escape, 1);
+            Run.Frames(engine, 29);
+            Assert.Equal(0.5, engine.TotalSeconds, 6);
+        }
+
+        [Theory]
+        [InlineData(false, 60)]
+        [InlineData(true, 30)]
+        public void ALevelWithThirtyFramesPerSecondRunsThirtyUpdatesASecond(bool thirty, int updatesASecond)
+        {
+            LevelObjectContainer level = Ground();
+            if (thirty)
+                level.Pawns.Add(new ThirtyFramesPerSecond(maker));
+            List<string> seen = Run.Game(new string[] { Run.SaveLevel(level, "test-rate.level") },
+                engine => engine.TotalSeconds.ToString("R"), Run.Wait);
+            // the frames of the first key and the wait, the first of them at 60 a second: it loads the level
+            Assert.Equal(1.0 / 60 + 123.0 / updatesASecond, double.Parse(seen[0]), 4);
         }
     }
 }

@@ -73,15 +73,19 @@ namespace TheGame.Tests
             return file;
         }
 
+        static GraphicsDevice Device()
+        {
+            PresentationParameters pp = new PresentationParameters { BackBufferWidth = 1280, BackBufferHeight = 720 };
+            return new GraphicsDevice(GraphicsAdapter.DefaultAdapter, DeviceType.Hardware, IntPtr.Zero, pp);
+        }
+
         /// <summary>
         /// An engine with its content loaded, as the game makes it.
         /// </summary>
         public static Engine NewEngine()
         {
-            PresentationParameters pp = new PresentationParameters { BackBufferWidth = 1280, BackBufferHeight = 720 };
-            GraphicsDevice device = new GraphicsDevice(GraphicsAdapter.DefaultAdapter, DeviceType.Hardware, IntPtr.Zero, pp);
             Engine engine = new Engine();
-            engine.LoadContent(device, new GameServiceContainer());
+            engine.LoadContent(Device(), new GameServiceContainer());
             Keyboard.SetState(new KeyboardState());
             return engine;
         }
@@ -115,6 +119,17 @@ namespace TheGame.Tests
                 Console.SetOut(console);
             }
             return output.ToString();
+        }
+
+        /// <summary>
+        /// Draws a frame of the engine's level on a 1280x720 screen; returns the sprites and texts drawn.
+        /// </summary>
+        public static List<DrawnSprite> Draw(Engine engine)
+        {
+            GraphicsDevice device = Device();
+            SpriteBatch.Drawn.Clear();
+            engine.Draw(device, new Camera(device.Viewport));
+            return new List<DrawnSprite>(SpriteBatch.Drawn);
         }
 
         public static void Frames(Engine engine, int frames)

@@ -1,5 +1,6 @@
-// Stand-in for the Microsoft XNA Framework 3.1 (Input and GamerServices). The keyboard reports the keys typed
-// in the terminal, each as down for one frame; no game pad is connected. Tests set both states themselves.
+// Stand-in for the Microsoft XNA Framework 3.1 (Input and GamerServices). The keyboard reports the key typed
+// in the terminal as down for a moment, and while the terminal repeats it; no game pad is connected.
+// Tests set both states themselves.
 // GamerServices is a billing and sign-in service: the game is unpaid (trial) and nobody is signed in.
 using System;
 using System.Collections.Generic;
@@ -34,20 +35,27 @@ namespace Microsoft.Xna.Framework.Input
 
     public static class Keyboard
     {
+        // A typed key is down for this long, and for as long as the terminal repeats it.
+        const long keyHoldMilliseconds = 150;
         static KeyboardState state;
-        static bool keyReported;
+        static Keys heldKey;
+        static long heldUntil;
 
         public static KeyboardState GetState() { return state; }
 
         public static void SetState(KeyboardState keyboardState) { state = keyboardState; }
 
-        // Once a frame: the next key typed in the terminal, with an empty frame after each key.
+        // Once a frame: the key last typed in the terminal.
         internal static void PollConsole()
         {
             if (Console.IsInputRedirected)
                 return;
-            keyReported = !keyReported && Console.KeyAvailable;
-            state = keyReported ? new KeyboardState((Keys)(int)Console.ReadKey(true).Key) : new KeyboardState();
+            while (Console.KeyAvailable)
+            {
+                heldKey = (Keys)(int)Console.ReadKey(true).Key;
+                heldUntil = Environment.TickCount64 + keyHoldMilliseconds;
+            }
+            state = Environment.TickCount64 < heldUntil ? new KeyboardState(heldKey) : new KeyboardState();
         }
     }
 
