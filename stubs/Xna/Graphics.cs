@@ -138,8 +138,10 @@ namespace Microsoft.Xna.Framework.Graphics
     {
         public object Image;
         public Vector2 Position;
+        public Vector2 Origin;
         public Color Color;
         public float Scale;
+        public SpriteEffects Effects;
         public SpriteBlendMode BlendMode;
     }
 
@@ -158,24 +160,25 @@ namespace Microsoft.Xna.Framework.Graphics
 
         public void Draw(Texture2D texture, Rectangle destinationRectangle, Color color)
         {
-            Record(texture, new Vector2(destinationRectangle.X, destinationRectangle.Y), color, 1);
+            Record(texture, new Vector2(destinationRectangle.X, destinationRectangle.Y), Vector2.Zero, color, 1, SpriteEffects.None);
         }
 
         public void Draw(Texture2D texture, Vector2 position, Rectangle? sourceRectangle, Color color, float rotation,
             Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
         {
-            Record(texture, position, color, scale);
+            Record(texture, position, origin, color, scale, effects);
         }
 
         public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation,
             Vector2 origin, float scale, SpriteEffects effects, float layerDepth)
         {
-            Record(text, position, color, scale);
+            Record(text, position, origin, color, scale, effects);
         }
 
-        void Record(object image, Vector2 position, Color color, float scale)
+        void Record(object image, Vector2 position, Vector2 origin, Color color, float scale, SpriteEffects effects)
         {
-            Drawn.Add(new DrawnSprite { Image = image, Position = position, Color = color, Scale = scale, BlendMode = blendMode });
+            Drawn.Add(new DrawnSprite { Image = image, Position = position, Origin = origin, Color = color, Scale = scale,
+                Effects = effects, BlendMode = blendMode });
         }
 
         public void End() { }

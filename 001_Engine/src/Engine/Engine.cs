@@ -393,7 +393,10 @@ namespace TheEngine
 				}
 				foreach (Pawn pawn in level.pawnShadowCastCache) {
 					ShadowCaster caster = pawn.ShadowCaster;
-					if (InReach(position, light.radius, pawn.Position, CasterRadius(caster)))
+					bool inReach = InReach(position, light.radius, pawn.Position, CasterRadius(caster));
+					if (pawn is TriangleMan)
+						((TriangleMan)pawn).lightDrawTemp = inReach;
+					if (inReach)
 						DrawShadow(device, caster.shadow, pawn.WorldMatrix, light.fullShadow);
 				}
 				if (Player != null && InReach(position, light.radius, Player.Position, CasterRadius(playerShadow)))
