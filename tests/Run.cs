@@ -132,6 +132,14 @@ namespace TheGame.Tests
             return new List<DrawnSprite>(SpriteBatch.Drawn);
         }
 
+        /// <summary>
+        /// A private field, for what only its owner holds.
+        /// </summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
         public static void Frames(Engine engine, int frames)
         {
             for (int i = 0; i < frames; i++)
