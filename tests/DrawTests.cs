@@ -25,11 +25,6 @@ namespace TheGame.Tests
             return shadow;
         }
 
-        static DebugOutput Print(string name)
-        {
-            return new DebugOutput(maker) { name = name, message = name };
-        }
-
         [Fact]
         public void DrawingALevelLightsItWithTheShadowsInReachThenDrawsItsLayersAndTheFade()
         {
@@ -81,10 +76,10 @@ namespace TheGame.Tests
             level.Pawns.Add(new LightDetector(maker) { initialPosition = new Vector2(300, 10), targetLightSource = "lamp", triggerOnActivate = "shadowed" });
             level.Pawns.Add(new StandardPickup(maker) { name = "gem", initialPosition = new Vector2(600, 100) });
             level.Pawns.Add(new LightDetector(maker) { initialPosition = new Vector2(600, 10), targetLightSource = "gem", triggerOnActivate = "gem" });
-            level.Pawns.Add(Print("on"));
-            level.Pawns.Add(Print("off"));
-            level.Pawns.Add(Print("shadowed"));
-            level.Pawns.Add(Print("gem"));
+            level.Pawns.Add(Run.Print("on"));
+            level.Pawns.Add(Run.Print("off"));
+            level.Pawns.Add(Run.Print("shadowed"));
+            level.Pawns.Add(Run.Print("gem"));
             Engine engine = Run.Level(level);
             string nl = Environment.NewLine;
 
@@ -115,7 +110,7 @@ namespace TheGame.Tests
             level.Pawns.Add(new LightFadeAlpha(maker) { name = "fade", target = "lamp", fadeTime = 1, fromAlpha = 0, toAlpha = 1, cubicInterpolate = false });
             level.Pawns.Add(new FadeAlpha(maker) { name = "fade", alphaModifyTarget = "sign", fadeTime = 1, fromAlpha = 1, toAlpha = 0, target = "faded" });
             level.Pawns.Add(new TriggerOnLevelStart(maker) { target = "fade" });
-            level.Pawns.Add(Print("faded"));
+            level.Pawns.Add(Run.Print("faded"));
             Engine engine = Run.Level(level);
             Pawn sign = engine.level.GetNamedPawns("sign")[0], ghost = engine.level.GetNamedPawns("ghost")[0];
             Assert.Equal(0, ghost.displayColour.A);

@@ -31,11 +31,6 @@ namespace TheGame.Tests
             return level;
         }
 
-        static DebugOutput Print(string name)
-        {
-            return new DebugOutput(maker) { name = name, message = name };
-        }
-
         [Fact]
         public void SetJointEnabledStateAndMotorWorkTheirJoints()
         {
@@ -67,7 +62,7 @@ namespace TheGame.Tests
             level.Geometries.Add(spinner);
             level.Pawns.Add(new SetSpeedToAngularVelocity(maker) { target = "spinner", setSpeedOf = "mover", multiplier = 50 });
             level.Pawns.Add(new PathMoveJoint(maker) { name = "mover", jointName = "cart", pathName = "track", speed = 10, detachAtEnd = true, target = "end" });
-            level.Pawns.Add(Print("end"));
+            level.Pawns.Add(Run.Print("end"));
             Engine engine = Run.Level(level);
             engine.level.GetNamedGeometries("spinner")[0].body.AngularVelocity = 2;
             LevelJoint cart = engine.level.GetNamedJoints("cart")[0];
@@ -88,8 +83,8 @@ namespace TheGame.Tests
             level.Pawns.Add(new DragonPuzzle(maker) { name = "puzzle", joints = new string[] { "j0", "j1", "j2" }, onMove = "moved", target = "solved" });
             level.Pawns.Add(new DragonButton(maker) { name = "b0", dragonPuzzle = "puzzle", number = 0 });
             level.Pawns.Add(new DragonButton(maker) { name = "b2", dragonPuzzle = "puzzle", number = 2 });
-            level.Pawns.Add(Print("moved"));
-            level.Pawns.Add(Print("solved"));
+            level.Pawns.Add(Run.Print("moved"));
+            level.Pawns.Add(Run.Print("solved"));
             level.Pawns.Add(new DelayTrigger(maker) { name = "later", delay = 0.5f, target = "b2" });
             level.Pawns.Add(new TriggerOnLevelStart(maker) { target = "later" });
             Engine engine = Run.Level(level);

@@ -27,11 +27,6 @@ namespace TheGame.Tests
             return level;
         }
 
-        static DebugOutput Print(string name, string message)
-        {
-            return new DebugOutput(maker) { name = name, message = message };
-        }
-
         static int Count(string output, string line)
         {
             return output.Split(new string[] { line + Environment.NewLine }, StringSplitOptions.None).Length - 1;
@@ -107,7 +102,7 @@ namespace TheGame.Tests
             sensor.isSensor = true;
             sensor.target = "hit";
             level.Geometries.Add(sensor);
-            level.Pawns.Add(Print("hit", "touched"));
+            level.Pawns.Add(Run.Print("hit", "touched"));
             Engine engine = Run.Level(level);
             string output = Run.Output(() =>
             {
@@ -139,7 +134,7 @@ namespace TheGame.Tests
             level.Geometries.Add(crate);
             level.Pawns.Add(new TriangleMan(maker) { name = "falling", initialPosition = new Vector2(-700, 1000) });
             level.Pawns.Add(new TriangleMan(maker) { initialPosition = new Vector2(-800, 0) });
-            level.Pawns.Add(Print("hit", "sensed"));
+            level.Pawns.Add(Run.Print("hit", "sensed"));
             Engine engine = Run.Level(level);
             string output = Run.Output(() => Run.Frames(engine, 180));
             // the crate and the named triangle man fall through it; the player stands above and the other one is not named
@@ -155,9 +150,9 @@ namespace TheGame.Tests
             level.Pawns.Add(new TriggerOnLevelStart(maker) { target = "later" });
             level.Pawns.Add(new TriggerByRadius(maker) { name = "radius", growRate = 100, target = "print" });
             level.Pawns.Add(new TriggerOnLevelStart(maker) { target = "radius" });
-            level.Pawns.Add(Print("print", "near") );
+            level.Pawns.Add(Run.Print("print", "near"));
             level.Pawns[level.Pawns.Count - 1].initialPosition = new Vector2(50, 0);
-            level.Pawns.Add(Print("print", "far"));
+            level.Pawns.Add(Run.Print("print", "far"));
             level.Pawns[level.Pawns.Count - 1].initialPosition = new Vector2(0, 250);
             Engine engine = Run.Level(level);
             Assert.Equal("near" + Environment.NewLine, Run.Output(() => Run.Frames(engine, 54)));
@@ -173,7 +168,7 @@ namespace TheGame.Tests
             level.Pawns.Add(new TriggerOnLevelStart(maker) { target = "later" });
             level.Pawns.Add(new DisablePawns(maker) { name = "off", target = "later" });
             level.Pawns.Add(new TriggerOnLevelStart(maker) { target = "off" });
-            level.Pawns.Add(Print("print", null));
+            level.Pawns.Add(new DebugOutput(maker) { name = "print" });
             Engine engine = Run.Level(level);
             Assert.Equal("", Run.Output(() => Run.Frames(engine, 60)));
 
@@ -210,7 +205,7 @@ namespace TheGame.Tests
             level.Pawns.Add(new DelayTrigger(maker) { name = "later", delay = 1.5f, target = "teleport" });
             level.Pawns.Add(new TriggerOnLevelStart(maker) { target = "later" });
             level.Pawns.Add(new TeleportPlayer(maker) { name = "teleport", initialPosition = new Vector2(300, 64), target = "print" });
-            level.Pawns.Add(Print("print", "arrived"));
+            level.Pawns.Add(Run.Print("print", "arrived"));
             Engine engine = Run.Level(level);
             Run.Frames(engine, 100);
             Assert.False(engine.fullBlack);

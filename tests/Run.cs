@@ -7,6 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Storage;
 using TheEngine;
+using TheEngine.Pawns.Worker;
 using TheEngine.Tools;
 using Xunit;
 
@@ -100,6 +101,14 @@ namespace TheGame.Tests
             engine.StartLevel(true);
             engine.FadeIn();
             return engine;
+        }
+
+        /// <summary>
+        /// A pawn that prints its message, by default its name, when it is triggered.
+        /// </summary>
+        public static DebugOutput Print(string name, string message = null)
+        {
+            return new DebugOutput(new Engine()) { name = name, message = message ?? name };
         }
 
         /// <summary>

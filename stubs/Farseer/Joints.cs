@@ -17,7 +17,8 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Joints
         public bool Enabled { get; set; }
         public float Breakpoint { get; set; }
 
-        public event EventHandler<EventArgs> Broke;
+        // Not solved, so never broken.
+        public event EventHandler<EventArgs> Broke { add { } remove { } }
 
         public void Dispose() { }
     }
@@ -92,7 +93,8 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Springs
         public float SpringConstant { get; set; }
         public float DampingConstant { get; set; }
 
-        public event EventHandler<EventArgs> Broke;
+        // Not solved, so never broken.
+        public event EventHandler<EventArgs> Broke { add { } remove { } }
 
         public void Dispose() { }
     }
