@@ -219,6 +219,26 @@ namespace TheGame.Tests
         }
     
         [Fact]
+        public void ATeleportDuringALevelChangeDoesNotStopIt()
+        {
+            LevelObjectContainer level = Ground();
+            level.Pawns.Add(new LevelChange(maker) { name = "change", levelFilename = "next.level" });
+            level.Pawns.Add(new TeleportPlayer(maker) { name = "teleport", initialPosition = new Vector2(300, 64) });
+            level.Pawns.Add(new DelayTrigger(maker) { name = "later", delay = 1.2f, target = "change" });
+            level.Pawns.Add(new DelayTrigger(maker) { name = "later", delay = 1.5f, target = "teleport" });
+            level.Pawns.Add(new TriggerOnLevelStart(maker) { target = "later" });
+            Engine engine = Run.Level(level);
+            string changedTo = null;
+            engine.ChangeLevelEvent += name => changedTo = name;
+            Run.Frames(engine, 100);
+            // the teleport does not wait for black, and its fade in does not undo the change's fade
+            Assert.Equal(300, engine.Player.Position.X);
+            Assert.Null(changedTo);
+            Run.Frames(engine, 60);
+            Assert.Equal("next.level", changedTo);
+        }
+
+        [Fact]
         public void NamedPickupWaitsForItsTriggerThenIsPulledInAndTaken()
         {
             LevelObjectContainer level = Ground();

@@ -282,11 +282,18 @@ namespace TheEngine
 		/// </summary>
 		public bool SetSoundForCamera(SoundEffectInstance sound, Vector2 position, float volume)
 		{
-			Vector2 offset = position - cameraDirector.CameraPosition;
-			float loudness = volume * (1f - offset.Length() / hearingDistance);
-			sound.Pan = MathHelper.Clamp(offset.X * 2f / hearingDistance, -1f, 1f);
+			float pan;
+			float loudness = LoudnessForCamera(position, volume, out pan);
+			sound.Pan = pan;
 			sound.Volume = MathHelper.Clamp(loudness, 0f, 1f);
 			return loudness > 0f;
+		}
+
+		private float LoudnessForCamera(Vector2 position, float volume, out float pan)
+		{
+			Vector2 offset = position - cameraDirector.CameraPosition;
+			pan = MathHelper.Clamp(offset.X * 2f / hearingDistance, -1f, 1f);
+			return volume * (1f - offset.Length() / hearingDistance);
 		}
 
 		/// <summary>
@@ -297,9 +304,10 @@ namespace TheEngine
 			float volume = Math.Min(speed * mass / hitSoundFullImpulse, 1f);
 			if (volume < hitSoundMinimumVolume)
 				return;
-			SoundEffectInstance hit = geometryHitSound.CreateInstance();
-			if (SetSoundForCamera(hit, position, volume))
-				geometryHitSound.Play(hit.Volume, 0f, hit.Pan);
+			float pan;
+			float loudness = LoudnessForCamera(position, volume, out pan);
+			if (loudness > 0f)
+				geometryHitSound.Play(loudness, 0f, pan);
 		}
 
 		/// <summary>
