@@ -4,11 +4,12 @@ using System;
 using FarseerGames.FarseerPhysics.Dynamics;
 using Microsoft.Xna.Framework;
 
-namespace FarseerGames.FarseerPhysics.Dynamics.Joints
+namespace FarseerGames.FarseerPhysics.Dynamics
 {
-    public abstract class Joint : IDisposable
+    // What joints and springs have in common.
+    public abstract class Controller : IDisposable
     {
-        protected Joint()
+        protected Controller()
         {
             Enabled = true;
             Breakpoint = float.MaxValue;
@@ -22,6 +23,11 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Joints
 
         public void Dispose() { }
     }
+}
+
+namespace FarseerGames.FarseerPhysics.Dynamics.Joints
+{
+    public abstract class Joint : Controller { }
 
     public class RevoluteJoint : Joint
     {
@@ -80,23 +86,10 @@ namespace FarseerGames.FarseerPhysics.Dynamics.Joints
 
 namespace FarseerGames.FarseerPhysics.Dynamics.Springs
 {
-    public abstract class Spring : IDisposable
+    public abstract class Spring : Controller
     {
-        protected Spring()
-        {
-            Enabled = true;
-            Breakpoint = float.MaxValue;
-        }
-
-        public bool Enabled { get; set; }
-        public float Breakpoint { get; set; }
         public float SpringConstant { get; set; }
         public float DampingConstant { get; set; }
-
-        // Not solved, so never broken.
-        public event EventHandler<EventArgs> Broke { add { } remove { } }
-
-        public void Dispose() { }
     }
 
     public class LinearSpring : Spring
