@@ -33,18 +33,10 @@ namespace Microsoft.Xna.Framework
 
     public class GameComponentCollection : List<GameComponent> { }
 
+    // No service is asked for: the content managers find their files by themselves.
     public class GameServiceContainer : IServiceProvider
     {
-        Dictionary<Type, object> services = new Dictionary<Type, object>();
-
-        public void AddService(Type type, object provider) { services[type] = provider; }
-
-        public object GetService(Type type)
-        {
-            object provider;
-            services.TryGetValue(type, out provider);
-            return provider;
-        }
+        public object GetService(Type type) { return null; }
     }
 
     public class GameWindow

@@ -216,12 +216,10 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class EffectParameter
     {
-        public object Value { get; private set; }
-
-        public void SetValue(float value) { Value = value; }
-        public void SetValue(Vector2 value) { Value = value; }
-        public void SetValue(Vector4 value) { Value = value; }
-        public void SetValue(Matrix value) { Value = value; }
+        public void SetValue(float value) { }
+        public void SetValue(Vector2 value) { }
+        public void SetValue(Vector4 value) { }
+        public void SetValue(Matrix value) { }
     }
 
     public class EffectParameterCollection
