@@ -178,17 +178,21 @@ namespace TheGame.Tests
         }
 
         [Fact]
-        public void CameraControlTweensToItselfThenTriggersAndCutsBackToThePlayer()
+        public void CameraControlTweensToItselfThenTriggersOneThatTweensBackAndTriggersACut()
         {
             LevelObjectContainer level = Ground();
             level.Pawns.Add(new TriggerOnLevelStart(maker) { target = "look" });
             level.Pawns.Add(new CameraControl(maker) { name = "look", initialPosition = new Vector2(400, 0), tweenTime = 1, target = "back" });
-            level.Pawns.Add(new CameraControl(maker) { name = "back", targetPlayer = true, cut = true, zoom = 2 });
+            level.Pawns.Add(new CameraControl(maker) { name = "back", targetPlayer = true, tweenTime = 1, target = "near" });
+            level.Pawns.Add(new CameraControl(maker) { name = "near", targetPlayer = true, cut = true, zoom = 2 });
             level.Pawns.Add(new ShakeCamera(maker) { name = "look", targetAmplitude = 4, fadeTime = 2 });
             Engine engine = Run.Level(level);
             Run.Frames(engine, 30);
             Assert.InRange(engine.cameraDirector.CameraPosition.X, 100, 300);
             Assert.InRange(engine.cameraDirector.shakeAmplitude, 0.5f, 2);
+            Run.Frames(engine, 61);
+            Assert.InRange(engine.cameraDirector.CameraPosition.X, 100, 300);
+            Assert.Equal(1, engine.cameraDirector.CameraZoom);
             Run.Frames(engine, 31);
             Assert.Equal(engine.Player.CameraTarget, engine.cameraDirector.CameraPosition);
             Assert.Equal(2, engine.cameraDirector.CameraZoom);

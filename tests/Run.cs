@@ -136,7 +136,6 @@ namespace TheGame.Tests
         public static List<DrawnSprite> Draw(Engine engine)
         {
             GraphicsDevice device = Device();
-            SpriteBatch.Drawn.Clear();
             engine.Draw(device, new Camera(device.Viewport));
             return new List<DrawnSprite>(SpriteBatch.Drawn);
         }

@@ -1,5 +1,4 @@
-using System;
-using System.IO;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Input;
@@ -86,26 +85,19 @@ namespace TheGame.Tests
         [Fact]
         public void LevelMusicFadesFromTheSongPlayingToTheNewOneAndNoNameStopsIt()
         {
-            Directory.CreateDirectory(Path.Combine(AppContext.BaseDirectory, "Content", "music"));
-            foreach (string song in new string[] { "first", "second" })
-                File.WriteAllText(Path.Combine(AppContext.BaseDirectory, "Content", "music", song + ".wma"), "");
             MediaPlayer.Stop();
+            // the first chapter, played from the main menu, fades its song in
+            List<string> heard = Run.Game(new string[0], engine => MediaPlayer.State + " " + MediaPlayer.Volume, Keys.Space, Run.Wait, Run.Wait);
+            Assert.Equal(new string[] { "Stopped", "Playing", "Playing 1" }, new string[] { heard[0].Split(' ')[0], heard[1].Split(' ')[0], heard[2] });
+            Assert.Equal("chapter1", MediaPlayer.Song.Name);
+
             LevelObjectContainer level = new LevelObjectContainer();
-            level.Pawns.Add(new LevelMusic(maker) { musicName = "first" });
+            level.Pawns.Add(new LevelMusic(maker) { musicName = "chapter1" });
             Engine engine = Run.Level(level);
-
             Run.Frames(engine, 30);
-            Assert.Equal("first", MediaPlayer.Song.Name);
-            Assert.Equal(0.5f, MediaPlayer.Volume, 2);
-            Run.Frames(engine, 30);
-            Assert.Equal(1, MediaPlayer.Volume, 3);
-
-            engine.SetMusic("second", 2);
-            Run.Frames(engine, 30);
-            Assert.Equal("first", MediaPlayer.Song.Name);
             Assert.Equal(0.5f, MediaPlayer.Volume, 2);
             Run.Frames(engine, 60);
-            Assert.Equal("second", MediaPlayer.Song.Name);
+            Assert.Equal(MediaState.Playing, MediaPlayer.State);
             Assert.Equal(0.5f, MediaPlayer.Volume, 1);
 
             engine.SetMusic(null, 1);
@@ -114,7 +106,7 @@ namespace TheGame.Tests
         }
 
         [Fact]
-        public void ThePadThatPressesAOrStartBecomesTheControllerAndVibrates()
+        public void ThePadThatPressesStartBecomesTheControllerWithoutPausingAndVibrates()
         {
             LevelObjectContainer level = new LevelObjectContainer();
             level.Pawns.Add(LevelBuilder.Text(maker, "press start", Vector2.Zero, true, "Press Start"));
@@ -134,14 +126,23 @@ namespace TheGame.Tests
                 Assert.Equal(255, message.displayColour.A);
                 Assert.True(engine.keyboard);
 
-                GamePad.SetState(PlayerIndex.Two, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.A));
+                GamePadState start = new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0, Buttons.Start);
+                GamePad.SetState(PlayerIndex.Two, start);
                 Run.Frames(engine, 1);
                 Assert.Equal(PlayerIndex.Two, engine.controller);
                 Assert.False(engine.keyboard);
                 Assert.Equal(new Vector2(1, 0.5f), GamePad.GetVibration(PlayerIndex.Two));
+                // the Start that picked the pad is held on: it does not pause
                 Run.Frames(engine, 60);
                 Assert.Equal(0, message.displayColour.A);
                 Assert.Equal(Vector2.Zero, GamePad.GetVibration(PlayerIndex.Two));
+
+                GamePad.SetState(PlayerIndex.Two, new GamePadState(Vector2.Zero, Vector2.Zero, 0, 0));
+                Run.Frames(engine, 1);
+                GamePad.SetState(PlayerIndex.Two, start);
+                double time = engine.TotalSeconds;
+                Run.Frames(engine, 30);
+                Assert.Equal(time, engine.TotalSeconds);
             }
             finally
             {

@@ -46,7 +46,7 @@ namespace Microsoft.Xna.Framework
 
     public class Game : IDisposable
     {
-        // For the tests: called after each frame, which then does not wait for the clock.
+        // For the tests: called after each frame, which then does not wait for the clock nor read the terminal.
         internal static Action<Game> TestFrame;
 
         internal GraphicsDeviceManager graphicsDeviceManager;
@@ -88,7 +88,8 @@ namespace Microsoft.Xna.Framework
             TimeSpan total = TimeSpan.Zero, nextFrame = TimeSpan.Zero;
             while (!exiting)
             {
-                Keyboard.PollConsole();
+                if (TestFrame == null)
+                    Keyboard.PollConsole();
                 total += TargetElapsedTime;
                 GameTime gameTime = new GameTime(total, TargetElapsedTime);
                 Update(gameTime);

@@ -85,7 +85,7 @@ namespace Microsoft.Xna.Framework.Graphics
         public IndexBuffer Indices { get; set; }
         public VertexDeclaration VertexDeclaration { get; set; }
 
-        public void Clear(Color color) { }
+        public void Clear(Color color) { SpriteBatch.Drawn.Clear(); }
         public void DrawPrimitives(PrimitiveType primitiveType, int startVertex, int primitiveCount) { }
 
         public void DrawIndexedPrimitives(PrimitiveType primitiveType, int baseVertex, int minVertexIndex, int numVertices,
@@ -147,7 +147,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
     public class SpriteBatch : IDisposable
     {
-        // Every sprite and text given to any sprite batch, until a test clears it.
+        // Every sprite and text given to any sprite batch since the screen was last cleared.
         internal static readonly List<DrawnSprite> Drawn = new List<DrawnSprite>();
         SpriteBlendMode blendMode;
 

@@ -66,8 +66,8 @@ namespace TheEngine.Tools
         }
 
         /// <summary>
-        /// Ground to walk on under a light, an end sensor that goes back to the main menu, and below all
-        /// a sensor that brings back a player who fell off.
+        /// Ground to walk on under a light, an end sensor that goes back to the main menu, below all
+        /// a sensor that brings back a player who fell off, and its song.
         /// </summary>
         public static LevelObjectContainer Chapter1(Engine engine)
         {
@@ -86,6 +86,7 @@ namespace TheEngine.Tools
             level.Pawns.Add(new PlayerStart(engine) { initialPosition = new Vector2(0, 100) });
             level.Pawns.Add(new TeleportPlayer(engine) { name = "respawn", initialPosition = new Vector2(0, 100) });
             level.Pawns.Add(new LevelChange(engine) { name = "exit", levelFilename = "mainmenu.level" });
+            level.Pawns.Add(new LevelMusic(engine) { musicName = "chapter1" });
             level.Pawns.Add(Text(engine, null, new Vector2(0, 300), true, "A and D walk, Space jumps: find the second light"));
             return level;
         }

@@ -53,6 +53,7 @@ namespace TheEngine
 		private bool paused;
 		private KeyboardState lastKeyboard;
 		private GamePadState lastGamePad;
+		private PlayerIndex lastController;
 
 		private float fade = 1f, fadeTarget = 1f;
 		private string fadeToLevel;
@@ -190,6 +191,10 @@ namespace TheEngine
 
 			KeyboardState kb = Keyboard.GetState();
 			GamePadState gp = GamePad.GetState(controller);
+			// a pad just picked as the controller still holds the button that picked it
+			if (controller != lastController)
+				lastGamePad = gp;
+			lastController = controller;
 			if (!level.blockPauseButton && ((kb.IsKeyDown(Keys.Escape) && lastKeyboard.IsKeyUp(Keys.Escape))
 				|| (gp.IsButtonDown(Buttons.Start) && lastGamePad.IsButtonUp(Buttons.Start))))
 				paused = !paused;

@@ -165,11 +165,12 @@ namespace TheEngine
                     t = 1f;
 
                     tweening = false;
-                    if (callback != null)
-                    {
-                        callback();
-                    }
+                    TweenCompleteCallback completed = callback;
                     callback = null;
+                    if (completed != null)
+                    {
+                        completed();
+                    }
                 }
             }
 
