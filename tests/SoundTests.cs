@@ -87,9 +87,10 @@ namespace TheGame.Tests
         {
             MediaPlayer.Stop();
             // the first chapter, played from the main menu, fades its song in
-            List<string> heard = Run.Game(new string[0], engine => MediaPlayer.State + " " + MediaPlayer.Volume, Keys.Space, Run.Wait, Run.Wait);
-            Assert.Equal(new string[] { "Stopped", "Playing", "Playing 1" }, new string[] { heard[0].Split(' ')[0], heard[1].Split(' ')[0], heard[2] });
+            List<string> heard = Run.Game(new string[0], engine => MediaPlayer.State.ToString(), Keys.Space, Run.Wait, Run.Wait);
+            Assert.Equal(new string[] { "Stopped", "Playing", "Playing" }, heard);
             Assert.Equal("chapter1", MediaPlayer.Song.Name);
+            Assert.Equal(1, MediaPlayer.Volume);
 
             LevelObjectContainer level = new LevelObjectContainer();
             level.Pawns.Add(new LevelMusic(maker) { musicName = "chapter1" });
