@@ -87,7 +87,15 @@ namespace TheGame.Tests
         {
             MediaPlayer.Stop();
             // the first chapter, played from the main menu, fades its song in
-            List<string> heard = Run.Game(new string[0], engine => MediaPlayer.State.ToString(), Keys.Space, Run.Wait, Run.Wait);
+            List<string> heard;
+            try
+            {
+                heard = Run.Game(new string[0], engine => MediaPlayer.State.ToString(), Keys.Space, Run.Wait, Run.Wait);
+            }
+            finally
+            {
+                LevelChange.gameStartedInTrial = false;
+            }
             Assert.Equal(new string[] { "Stopped", "Playing", "Playing" }, heard);
             Assert.Equal("chapter1", MediaPlayer.Song.Name);
             Assert.Equal(1, MediaPlayer.Volume);
