@@ -41,6 +41,7 @@ namespace TheGame.Tests
             level.Lights.Add(light);
             level.Pawns.Add(new PlayerStart(engine) { initialPosition = new Vector2(0, 100) });
             level.Pawns.Add(LevelBuilder.Text(engine, "sign", new Vector2(5, 6), false, "one", null, "three"));
+            level.Pawns.Add(new Text(engine) { name = "blank" });
             level.Pawns.Add(new DragonPuzzle(engine) { name = "puzzle", joints = new string[] { "hinge" }, onMove = "sign", target = "sign" });
             level.Pawns.Add(new AmbientSprite(engine) { textureName = "wing", parentGeometry = box, flipVertical = true });
             level.Joints.Add(new LevelJoint { name = "hinge", attach0 = box, attachPoint0 = new Vector2(50, 25), linearMode = LevelJoint.LinearMode.Axle, angleMode = LevelJoint.AngleMode.Spring });

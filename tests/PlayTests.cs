@@ -178,13 +178,15 @@ namespace TheGame.Tests
         }
 
         [Fact]
-        public void CameraControlTweensToItselfThenTriggersOneThatTweensBackAndTriggersACut()
+        public void CameraControlTweensToItselfThenTriggersOneThatTweensBackAndTriggersACutThatTriggersAZoomOut()
         {
             LevelObjectContainer level = Ground();
             level.Pawns.Add(new TriggerOnLevelStart(maker) { target = "look" });
             level.Pawns.Add(new CameraControl(maker) { name = "look", initialPosition = new Vector2(400, 0), tweenTime = 1, target = "back" });
             level.Pawns.Add(new CameraControl(maker) { name = "back", targetPlayer = true, tweenTime = 1, target = "near" });
-            level.Pawns.Add(new CameraControl(maker) { name = "near", targetPlayer = true, cut = true, zoom = 2 });
+            level.Pawns.Add(new CameraControl(maker) { name = "near", targetPlayer = true, cut = true, zoom = 2, target = "wide" });
+            level.Pawns.Add(new CameraControl(maker) { name = "wide", targetPlayer = true, tweenTime = 1, target = "done" });
+            level.Pawns.Add(Run.Print("done"));
             level.Pawns.Add(new ShakeCamera(maker) { name = "look", targetAmplitude = 4, fadeTime = 2 });
             Engine engine = Run.Level(level);
             Run.Frames(engine, 30);
@@ -196,7 +198,8 @@ namespace TheGame.Tests
             Run.Frames(engine, 31);
             Assert.Equal(engine.Player.CameraTarget, engine.cameraDirector.CameraPosition);
             Assert.Equal(2, engine.cameraDirector.CameraZoom);
-            Run.Frames(engine, 120);
+            Assert.Equal("done" + Environment.NewLine, Run.Output(() => Run.Frames(engine, 120)));
+            Assert.Equal(1, engine.cameraDirector.CameraZoom);
             Assert.Equal(4, engine.cameraDirector.shakeAmplitude);
             engine.StopLevel();
             Assert.Equal(0, engine.cameraDirector.shakeAmplitude);

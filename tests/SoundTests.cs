@@ -27,8 +27,8 @@ namespace TheGame.Tests
         public void SoundsArePannedAndPlayedWhereTheCameraCanHearThem()
         {
             LevelObjectContainer level = new LevelObjectContainer();
-            level.Pawns.Add(new AmbientSound(maker) { name = "loop", soundResource = "sound/hit", loop = true, startAtLevelStart = true, initialPosition = new Vector2(-400, 0) });
-            level.Pawns.Add(new AmbientSound(maker) { name = "once", soundResource = "sound/hit" });
+            level.Pawns.Add(new AmbientSound(maker) { name = "loop", soundResource = "sound/hit", volume = 0.5f, loop = true, startAtLevelStart = true, initialPosition = new Vector2(-400, 0) });
+            level.Pawns.Add(new AmbientSound(maker) { name = "once", soundResource = "sound/hit", volume = 0.25f, playEverywhere = true });
             level.Pawns.Add(new AmbientSound(maker) { name = "missing", soundResource = "sound/none", startAtLevelStart = true });
             level.Pawns.Add(new MotorSound(maker) { name = "motor", initialPosition = new Vector2(400, 0) });
             Engine engine = Run.Level(level);
@@ -38,9 +38,10 @@ namespace TheGame.Tests
             Run.Frames(engine, 1);
             Assert.Equal(new SoundState[] { SoundState.Playing, SoundState.Stopped, SoundState.Playing },
                 new SoundState[] { loop.State, once.State, motor.State });
-            Assert.True(loop.Pan < 0 && motor.Pan > 0 && loop.Volume == motor.Volume && loop.Volume < 1);
+            Assert.True(loop.Pan < 0 && motor.Pan > 0 && loop.Volume * 2 == motor.Volume && motor.Volume < 1);
             engine.level.GetNamedPawns("once")[0].Trigger(null);
             Assert.Equal(SoundState.Playing, once.State);
+            Assert.Equal(0.25f, once.Volume);
 
             engine.cameraDirector.CutToTarget(new Vector2(5000, 0), 1, null);
             Run.Frames(engine, 1);
@@ -49,7 +50,7 @@ namespace TheGame.Tests
             engine.cameraDirector.CutToTarget(new Vector2(-400, 0), 1, null);
             Run.Frames(engine, 1);
             Assert.Equal(SoundState.Playing, loop.State);
-            Assert.Equal(1, loop.Volume);
+            Assert.Equal(0.5f, loop.Volume);
 
             engine.StopLevel();
             Assert.Equal(SoundState.Stopped, loop.State);

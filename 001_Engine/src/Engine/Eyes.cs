@@ -38,6 +38,7 @@ namespace TheEngine
 
 		public void ForceLook(Vector2 direction, float timeout)
 		{
+			lookTime = 0;
 			lookTimeout = timeout;
 			look = direction;
 			if (look.Length() > 0)

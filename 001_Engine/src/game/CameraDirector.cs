@@ -63,7 +63,7 @@ namespace TheEngine
         public void TweenToPlayer(float time, float zoom, object sender, TweenCompleteCallback callback)
         {
             LastControlSender = sender;
-            if (!tweening && tweeningToPlayer)
+            if (!tweening && tweeningToPlayer && zoom == tweeningToZoom && callback == null)
             {
                 return;
             }

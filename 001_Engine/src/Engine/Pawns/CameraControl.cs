@@ -74,6 +74,8 @@ namespace TheEngine.Pawns
                         TriggerTargets(); ;
                     });
             }
+            if (cut)
+                TriggerTargets();
         }
         #endregion
 

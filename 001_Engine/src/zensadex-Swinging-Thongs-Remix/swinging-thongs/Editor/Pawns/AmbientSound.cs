@@ -52,7 +52,7 @@ namespace TheEngine.Pawns
                 this.soundInstance.IsLooped = this.loop;
                 this.soundInstance.Pitch = this.pitchShift;
                 this.soundInstance.Pan = 0f;
-                this.soundInstance.Volume = 1f;
+                this.soundInstance.Volume = this.volume;
             }
         }
 
@@ -72,7 +72,7 @@ namespace TheEngine.Pawns
             this.playing = true;
             if (this.soundInstance != null) {
                 if (!this.playEverywhere) {
-                    Engine.SetSoundForCamera(this.soundInstance, this.Position, 1f);
+                    Engine.SetSoundForCamera(this.soundInstance, this.Position, this.volume);
                 }
                 this.soundInstance.Play();
             }
@@ -81,7 +81,7 @@ namespace TheEngine.Pawns
         public override void Update(float seconds)
         {
             if (this.loop && !this.playEverywhere && this.playing && this.soundInstance != null) {
-                if (Engine.SetSoundForCamera(this.soundInstance, this.Position, 1f)) {
+                if (Engine.SetSoundForCamera(this.soundInstance, this.Position, this.volume)) {
                     if (this.soundInstance.State == SoundState.Stopped) {
                         this.soundInstance.Play();
                     }

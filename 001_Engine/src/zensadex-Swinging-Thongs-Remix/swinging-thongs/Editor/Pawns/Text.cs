@@ -131,8 +131,9 @@ namespace TheEngine.Pawns
             if (version < 23) {
                 BinaryHelper.Write(writer, this.text != null && this.text.Length > 0 ? this.text[0] : null);
             } else {
-                writer.Write(this.text.Length);
-                for (int i = 0; i < this.text.Length; i++) {
+                int lines = this.text != null ? this.text.Length : 0;
+                writer.Write(lines);
+                for (int i = 0; i < lines; i++) {
                     BinaryHelper.Write(writer, this.text[i]);
                 }
             }

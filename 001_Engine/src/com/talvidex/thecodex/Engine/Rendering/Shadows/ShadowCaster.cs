@@ -242,6 +242,9 @@ namespace TheEngine {
             vertexData = ShadowVertex.LoadBuffer(reader, version);
             indexData = BinaryHelper.LoadIndexBuffer(reader, version);
             bool hasShadow = reader.ReadBoolean();
+            if (vertexData == null || indexData == null) {
+                return;
+            }
             if (hasShadow) {
                 CountForShadows();
             } else {
