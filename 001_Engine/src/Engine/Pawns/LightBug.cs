@@ -3,7 +3,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
 namespace TheEngine.Pawns {
-    // [TheCodex] A prop that does nothing but draw its sprite in SpritesTop().
+    // A prop that does nothing but draw its sprite in SpritesTop().
     public class LightBug : Pawn {
         public LightBug(Engine engine) : base(engine) { }
         public override Vector2 Position {

@@ -7,7 +7,7 @@ using Microsoft.Xna.Framework.Graphics;
 using FarseerGames.FarseerPhysics;
 
 namespace TheEngine.Pawns {
-    // [TheCodex] Pawns are the actors in the game world, such as enemies, items, and interactive objects.
+    // Pawns are the actors in the game world, such as enemies, items, and interactive objects.
     // They have behaviors defined by their concrete class, and can be triggered by other pawns or events.
     // Pawns are instantiated by type name (string) from level data, allowing for data-driven level design.
     public abstract class Pawn {

@@ -34,7 +34,7 @@ namespace TheEngine.Pawns {
     }
 }
 namespace TheEngine.Pawns.Worker {
-    // [TheCodex] Fires its trigger targets when the level starts.
+    // Fires its trigger targets when the level starts.
     public class TriggerOnLevelStart : PawnTargeting {
         public TriggerOnLevelStart(Engine engine) : base(engine) { }
 

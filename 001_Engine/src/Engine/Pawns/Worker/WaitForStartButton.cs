@@ -2,7 +2,7 @@ using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
 namespace TheEngine.Pawns.Worker {
-    // [TheCodex] Detects which controller pressed start (or A) and selects it as the input controller.
+    // Detects which controller pressed start (or A) and selects it as the input controller.
     internal class WaitForStartButton : PawnTargetingOneShot {
         public WaitForStartButton(Engine engine) : base(engine) { }
 

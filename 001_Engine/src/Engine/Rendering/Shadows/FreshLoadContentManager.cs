@@ -2,7 +2,7 @@ using System;
 using Microsoft.Xna.Framework.Content;
 
 namespace TheEngine {
-    // [TheCodex] Loads assets with ReadAsset instead of ContentManager.Load, which gets around the cache storing the object forever.
+    // Loads assets with ReadAsset instead of ContentManager.Load, which gets around the cache storing the object forever.
     internal class FreshLoadContentManager : ContentManager {
         public FreshLoadContentManager(IServiceProvider serviceProvider, string rootDirectory) : base(serviceProvider, rootDirectory) { }
 
