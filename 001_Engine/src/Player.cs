@@ -54,7 +54,7 @@ namespace TheEngine
 
 		private const float groundSensorWidth = 32f;
 		private const float groundSensorHeight = 32f;
-		private const double grountTimeout = 0.058333333333333334;
+		private const double groundTimeout = 0.058333333333333334;
 
 		private readonly float groundMinNormalY = (float)Math.Cos( MathHelper.ToRadians( groundMinAngle ) );
 		private readonly float ceilingMaxNormalY = -(float)Math.Cos( MathHelper.ToRadians( ceilingMaxAngle ) );
@@ -225,7 +225,7 @@ namespace TheEngine
 		bool OnGround
 		{
 			get { return groundTime > 0 && groundEnabled; }
-			set { groundTime = value ? grountTimeout : -1; }
+			set { groundTime = value ? groundTimeout : -1; }
 		}
 
 
