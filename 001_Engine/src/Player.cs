@@ -115,7 +115,7 @@ namespace TheEngine
 		private Vector2 centerToBase = new Vector2( 0f, -64f );
 		private Vector2 lastPosition;
 		
-		private JumpState jumpState = 0;
+		private JumpState jumpState = JumpState.NotJumping;
 		private float jumpStartVelocityY;
 
 		private float yVelocityLastFrame;
@@ -514,7 +514,7 @@ namespace TheEngine
 					groundForceBank += -gravityFactorBeforeDampen * ( zAcceleration / (float)seconds - DepthPolicy.GravityConstant );
 
 					float groundLimitedBank = Math.Max( groundForceBank, biggestGroundForcePerFrame * 0.05f / gravityFactorBeforeDampen );
-					float groundForceThisFrame = Math.Max( Math.Min( groundLimitedBank, Math.Min( groundForceBank * groundForcePerFrameFactor, 0f ) ), -10000f );
+					float groundForceThisFrame = Math.Max( Math.Min( groundLimitedBank, Math.Min( groundForceBank * groundForcePerFrameFactor, 0f ) ), biggestGroundForcePerFrame );
 
 					groundForceBank -= groundForceThisFrame;
 
