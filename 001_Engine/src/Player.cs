@@ -401,10 +401,9 @@ namespace TheEngine
 					jumpStartVelocityY = groundMoveVelocity.Y;
 					Velocity = new Vector2( Velocity.X, baseJumpVelocity ) + groundMoveVelocity;
 
-					Vector2 applyForceAtWorldPoint = FeetPosition;
 				    if ( onGroundBeforeJump && groundWantForce )
 				    {
-				        groundGeom.Body.ApplyForceAtWorldPoint( new Vector2( 0, jumpForceOnGround ), applyForceAtWorldPoint );
+				        groundGeom.Body.ApplyForceAtWorldPoint( new Vector2( 0, jumpForceOnGround ), FeetPosition );
 					}
 					OnGround = false;
 					jumpState = JumpState.Jumping;

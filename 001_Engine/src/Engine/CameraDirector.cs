@@ -23,7 +23,7 @@ namespace TheEngine
 
         private float ViewportZoom(Camera camera)
         {
-            return ((float)camera.ViewportWidth) / nominalWidth;
+            return camera.ViewportWidth / nominalWidth;
         }
 
         public float CameraZoom

@@ -98,7 +98,7 @@ namespace TheEngine
 		{
 			if (attach1 == null)
 			{
-				fakeBody = (Body)BodyFactory.Instance.CreateBody(physics, 1f, 1f);
+				fakeBody = BodyFactory.Instance.CreateBody(physics, 1f, 1f);
 				fakeBody.Position = attachPoint1;
 				fakeBody.IsStatic = true;
 
@@ -119,7 +119,7 @@ namespace TheEngine
 
 			if (attach1 == null)
 			{
-				fakeBody = (Body)BodyFactory.Instance.CreateBody(physics, 1f, 1f);
+				fakeBody = BodyFactory.Instance.CreateBody(physics, 1f, 1f);
 				fakeBody.Position = attachPoint1;
 				fakeBody.IsStatic = true;
 

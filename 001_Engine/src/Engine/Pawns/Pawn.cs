@@ -20,8 +20,7 @@ namespace TheEngine.Pawns {
 
         public static Pawn Create(Engine engine, string typeName) {
             _engineTempArray[0] = engine;
-            object newInstance = Type.GetType(typeName).GetConstructor(EngineTypeArray).Invoke(_engineTempArray);
-            return (Pawn)newInstance;
+            return (Pawn)Type.GetType(typeName).GetConstructor(EngineTypeArray).Invoke(_engineTempArray);
         }
 
         public static Pawn Load(BinaryReader reader, int version, List<LevelGeometry> geometries, Engine engine) {

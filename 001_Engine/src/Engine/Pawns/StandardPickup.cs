@@ -156,13 +156,13 @@ namespace TheEngine.Pawns
         #region Drawing
         private void SetupDrawing()
         {
-            pulseRate0 = (float)global::TheEngine.Engine.Random.NextDouble() + 0.5f;
-            pulseRate1 = (float)global::TheEngine.Engine.Random.NextDouble() + 0.5f;
-            pulseRate2 = (float)global::TheEngine.Engine.Random.NextDouble() + 0.5f;
-            spinRate0 = (float)global::TheEngine.Engine.Random.NextDouble() * 0.5f;
-            spinRate1 = (float)global::TheEngine.Engine.Random.NextDouble() * -0.5f;
-            spinRate2 = (float)global::TheEngine.Engine.Random.NextDouble() - 0.5f;
-            spinRate3 = (float)global::TheEngine.Engine.Random.NextDouble() - 0.5f;
+            pulseRate0 = (float)Engine.Random.NextDouble() + 0.5f;
+            pulseRate1 = (float)Engine.Random.NextDouble() + 0.5f;
+            pulseRate2 = (float)Engine.Random.NextDouble() + 0.5f;
+            spinRate0 = (float)Engine.Random.NextDouble() * 0.5f;
+            spinRate1 = (float)Engine.Random.NextDouble() * -0.5f;
+            spinRate2 = (float)Engine.Random.NextDouble() - 0.5f;
+            spinRate3 = (float)Engine.Random.NextDouble() - 0.5f;
         }
 
         private void UpdateDrawing(float seconds)

@@ -30,8 +30,7 @@ namespace TheEngine.Pawns.Worker
 				enqueueCount--;
 			}
 
-			double secondsD = seconds;
-			this.totalTime += secondsD;
+			this.totalTime += seconds;
 
 			while ( fireTimes.Count > 0 && fireTimes.Peek() < totalTime )
 			{
