@@ -71,7 +71,7 @@ namespace TheEngine.Pawns
                 else
                     this.Engine.cameraDirector.TweenToTarget(tweenTime, this.Position, zoom, this, delegate()
                     {
-                        TriggerTargets(); ;
+                        TriggerTargets();
                     });
             }
             if (cut)

@@ -26,7 +26,7 @@ namespace TheEngine.Pawns.Worker
 		public float multiplier;
 
 		[PawnProperty]
-		public string setSpeedOf = default(string);
+		public string setSpeedOf;
 		private List<PathMoveJoint> pathMoveJointsPawns = new List<PathMoveJoint>();
 
 		public SetSpeedToAngularVelocity( Engine engine )
@@ -75,9 +75,9 @@ namespace TheEngine.Pawns.Worker
 	public class LightFadeAlpha : LightTargeting
 	{
 		[PawnProperty]
-		public float fadeTime = default( float );
+		public float fadeTime;
 		[PawnProperty]
-		public float fromAlpha = default( float );
+		public float fromAlpha;
 		[PawnProperty]
 		public float toAlpha = 1;
 		[PawnProperty( Description = "Use cubic interpolation, otherwise linear.")]

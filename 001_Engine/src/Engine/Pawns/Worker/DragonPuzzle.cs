@@ -20,7 +20,7 @@ namespace TheEngine.Pawns.Worker {
         private bool Solved {
             get {
                 for (int i = 0; i < state.Length; i++) {
-                    if (state[i] == false) {
+                    if (!state[i]) {
                         return false;
                     }
                 }
@@ -30,7 +30,7 @@ namespace TheEngine.Pawns.Worker {
 
         private int Count {
             get {
-                return (joints == null) ? (0) : (joints.Length);
+                return joints == null ? 0 : joints.Length;
             }
         }
 

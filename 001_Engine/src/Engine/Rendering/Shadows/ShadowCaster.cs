@@ -140,7 +140,7 @@ namespace TheEngine {
                 // i - 2 is the back "to thin" point,
                 // i + 1 is the other vertex,
                 // i + 2 is the forward vertex.
-                int mod = (verticesClockwise) ? 1 : -1;
+                int mod = verticesClockwise ? 1 : -1;
                 int thinBack = (i - 2 * mod + len * 2) % len;
                 int back = (i - 1 * mod + len * 2) % len;
                 int other = (i + 1 * mod + len * 2) % len;
@@ -174,7 +174,7 @@ namespace TheEngine {
                 // i - 1 is the back vertex,
                 // i + 1 is the other vertex,
                 // i + 2 is the forward vertex.
-                int mod = (verticesClockwise) ? 1 : -1;
+                int mod = verticesClockwise ? 1 : -1;
                 int back = (i - 1 * mod + len * 2) % len;
                 int other = (i + 1 * mod + len * 2) % len;
                 int forward = (i + 2 * mod + len * 2) % len;
@@ -182,7 +182,7 @@ namespace TheEngine {
                 shadowResource.vertexData[i] = new ShadowVertex(vertices[i], Vector2.Zero, vertices[back], vertices[other], vertices[forward]);
             }
             for (int i = 0; i < geometryIndices.Length; i++) {
-                shadowResource.indexData[i] = (short)(geometryIndices[i]);
+                shadowResource.indexData[i] = (short)geometryIndices[i];
             }
             shadowResource.CountForSolidOnly();
         }
