@@ -13,7 +13,7 @@ namespace TheEngine.Tools
     /// </summary>
     public static class LevelBuilder
     {
-        public const string DefaultFolder = "002_TheGame/src/Dark/Source_Files_-_1.0.0/TheGame/TheGame/Levels";
+        public const string DefaultFolder = "002_TheGame/src/Dark/TheGame/TheGame/Levels";
         public const string MenuFont = "fonts/menu";
 
         static void Main(string[] args)
